@@ -74,7 +74,7 @@ namespace Tests
                 VideoInfo avi = (VideoInfo)settings.VidList[files[0]];
                 Assert.Equal("00:00:01.00", avi.sDuration);
                 Assert.True(settings.listView1.Items[files[0]].Font.Bold);
-                Assert.Equal(0, settings.EncOverAllProgressBar.Position);
+                Assert.Equal(100, settings.EncOverAllProgressBar.Position);
                 Assert.False(settings.Manager.FFMpegEncoder.isbusy);
                 Application.ExitThread();
             }));
@@ -86,6 +86,11 @@ namespace Tests
             string video = Run.Video("posted.flv"), thumbnail = Path.ChangeExtension(video, ".jpg");
             File.WriteAllText(thumbnail, "jpeg");
             frmSettings settings = new frmSettings(null);
+            // The test thread owns the form, as the UI thread does; a control touched from another
+            // thread throws, as under .NET's debugger.
+            settings.Show();
+            settings.listView1.Items.Add(video, "posted.flv", 18).Tag = video;
+            Control.CheckForIllegalCrossThreadCalls = true;
             settings.txtUserName.Text = "user@example.com";
             settings.txtPassword.Text = "secret";
             VideoInfo vd = new VideoInfo { FilePath = video, encFilePath = video, ThumbnailPath = thumbnail, title = "posted", sDuration = "00:00:01.00", convertedSTATE = true };
@@ -97,10 +102,16 @@ namespace Tests
                 Assert.Contains("filename=\"posted.jpg\"\r\nContent-Type: application/octet-stream\r\n\r\njpeg\r\n", body);
                 Assert.Equal("user@example.com|secret|posted|00:00:01.00|0", string.Join("|", Run.Field(body, "hdnUserEmail"), Run.Field(body, "txtPwd"), Run.Field(body, "hdnTitle"), Run.Field(body, "hdDuration"), Run.Field(body, "hdnType")));
             }
-            for (int i = 0; i < 100 && settings.Manager.HUH.isBusy; i++)
+            for (int i = 0; i < 100 && settings.listView1.Items.Count > 0; i++)
+            {
+                Application.DoEvents();
                 Thread.Sleep(100);
+            }
+            Control.CheckForIllegalCrossThreadCalls = false;
             Assert.True(vd.uploadedSTATE);
             Assert.False(vd.isUploading);
+            Assert.Empty(settings.listView1.Items);
+            Assert.False(File.Exists(video) || File.Exists(thumbnail));
         }
     }
 }

@@ -149,7 +149,7 @@ namespace LanleRo
                 if (vd.convertedSTATE)
                 {
                     nCurrentFileProgressIndx++;                    
-                    if (fPrnt.InvokeRequired)
+                    if (!fPrnt.InvokeRequired)
                     {
                         // 2 of 5 converted gives 200 / 5 = 40.
                         int prg = (nCurrentFileProgressIndx * 100) / fPrnt.VidList.Count;  
@@ -179,7 +179,7 @@ namespace LanleRo
                  if (vd.uploadedSTATE)
                  {
                      nCurrentUploadProgressIndx++;
-                     if (fPrnt.InvokeRequired)
+                     if (!fPrnt.InvokeRequired)
                      {
                          int prg = (nCurrentUploadProgressIndx * 100) / fPrnt.VidList.Count;
                          fPrnt.UPOverAllProgressBar.Position = prg;
@@ -211,8 +211,8 @@ namespace LanleRo
             
             string Filename=Util.GetNameFromPath(vd.FilePath);
             // Files whose extension maps to image index 18 are copied to the temp folder
-            // unconverted. A failed copy is ignored, but FileInfo below then throws for the
-            // missing file.
+            // unconverted. A failed copy leaves the item unconverted, and ProcessFiles shows its
+            // error.
             if (Util.GetMediaExtnImgIndx(vd.FilePath)==18)
             {
                 //No need to convert
@@ -225,6 +225,8 @@ namespace LanleRo
                 }
                 catch
                 {
+                    vd.convertedSTATE = false;
+                    throw;
                 }
                 
                 fPrnt.EncProgressBar.Position = 100;
@@ -306,9 +308,16 @@ namespace LanleRo
 
         private void UploadProgComplete(VideoInfo _vd)
         {
+            // Raised on the upload worker thread; the list, the bars and the queue are run on the
+            // UI thread.
+            if (fPrnt.InvokeRequired)
+            {
+                fPrnt.Invoke(new Action<VideoInfo>(UploadProgComplete), _vd);
+                return;
+            }
             if (_vd != null)
             {
-                if (fPrnt.listView1.InvokeRequired)
+                if (!fPrnt.listView1.InvokeRequired)
                 {
                     ListViewItem itm = fPrnt.listView1.Items[_vd.FilePath];
                     if (itm != null)

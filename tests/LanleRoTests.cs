@@ -49,7 +49,7 @@ namespace Tests
                 frmMain main = new frmMain();
                 settings = main.Settings;
                 // Holds the uploads back, so that the converted files stay listed.
-                settings.Manager.HUH.isBusy = true;
+                settings.Manager.UploadHelper.isBusy = true;
                 main.LoadArgs(files);
                 listed.Set();
                 Application.Run();

@@ -22,7 +22,7 @@ namespace LanleRo
        private String _uid;
        private String _expires;
        private String _secret;
-       public IList<Facebook.Schema.album> myAl;
+       public IList<Facebook.Schema.album> myAlbums;
        private bool _fbLoggedIn;
        private DesktopSession _deskSession;
        private Api _facebookAPI;
@@ -97,7 +97,7 @@ namespace LanleRo
         }        
 
         /// <summary>
-        /// Resets only the strings and the login flag. DeskSession, FacebookAPI and myAl keep their
+        /// Resets only the strings and the login flag. DeskSession, FacebookAPI and myAlbums keep their
         /// values.
         /// </summary>
         public void Clear()

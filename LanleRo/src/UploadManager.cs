@@ -26,7 +26,7 @@ namespace LanleRo
         private int nCurrentUploadProgressIndx = -1;
         private frmSettings fPrnt;
         public Encoder FFMpegEncoder;
-        public HttpUploadHelper HUH;
+        public HttpUploadHelper UploadHelper;
         public Userinfo usr;
 
         public UploadManager(frmSettings frmParent)
@@ -39,7 +39,7 @@ namespace LanleRo
 
             FFMpegEncoder.OnEncodeProgress += new EncodeProgressEventHandler(enc_OnEncodeProgress);
             FFMpegEncoder.OnEncodeFinished += new EncodeFinishedEventHandler(enc_OnEncodeFinished);
-            HUH = new HttpUploadHelper();                   
+            UploadHelper = new HttpUploadHelper();                   
         }
 
         void enc_OnEncodeFinished(object sender, EncodeFinishedEventArgs e)
@@ -127,12 +127,12 @@ namespace LanleRo
             {
                 // A fresh helper replaces the old one even when Abort throws, for example when no
                 // request was ever set.
-                HUH.req.Abort();
-                HUH = new HttpUploadHelper();
+                UploadHelper.req.Abort();
+                UploadHelper = new HttpUploadHelper();
             }
             catch
             {
-                HUH = new HttpUploadHelper();
+                UploadHelper = new HttpUploadHelper();
             }
         }
 
@@ -190,7 +190,7 @@ namespace LanleRo
 
                  // An item is uploaded only after it has been converted, and only while the helper
                  // is idle.
-                 if (!vd.uploadedSTATE && !vd.isUploading && vd.convertedSTATE && !HUH.isBusy)
+                 if (!vd.uploadedSTATE && !vd.isUploading && vd.convertedSTATE && !UploadHelper.isBusy)
                  {
                      StartUpload(vd);
                      ListViewItem itm = fPrnt.listView1.Items[vd.FilePath];
@@ -276,17 +276,17 @@ namespace LanleRo
             var req = WebRequest.Create(uri);
             HttpWebRequest webReq = (HttpWebRequest)req;
 
-            this.HUH.video = vd;           
+            this.UploadHelper.video = vd;           
             // Removing before adding keeps a reused helper from firing each handler more than
             // once.
-            HUH.Event_UpProgress -= UploadProgChanged;
-            HUH.Event_UpProgress += UploadProgChanged;
-            HUH.Event_UpCompleted -= UploadProgComplete;
-            HUH.Event_UpCompleted += UploadProgComplete;            
-            HUH.req = webReq;
-            HUH.files = up_files;
-            HUH.form = nvc;
-            HUH.UploadAsync();
+            UploadHelper.Event_UpProgress -= UploadProgChanged;
+            UploadHelper.Event_UpProgress += UploadProgChanged;
+            UploadHelper.Event_UpCompleted -= UploadProgComplete;
+            UploadHelper.Event_UpCompleted += UploadProgComplete;            
+            UploadHelper.req = webReq;
+            UploadHelper.files = up_files;
+            UploadHelper.form = nvc;
+            UploadHelper.UploadAsync();
         }
 
 

@@ -21,11 +21,11 @@ namespace RegCntxtHndl
                     // rather than the working directory.
                     Assembly asm = Assembly.LoadFile(asm_path);
 
-                    RegistrationServices reg_k = new RegistrationServices();
+                    RegistrationServices reg_services = new RegistrationServices();
                     // SetCodeBase writes the DLL's file path into the registry, so COM clients
                     // load it from this folder rather than the GAC; moving or deleting the DLL
                     // afterwards breaks the registration.
-                    reg_k.RegisterAssembly(asm, AssemblyRegistrationFlags.SetCodeBase);
+                    reg_services.RegisterAssembly(asm, AssemblyRegistrationFlags.SetCodeBase);
                 }
                 else
                 {
@@ -34,8 +34,8 @@ namespace RegCntxtHndl
                     asm_path += "\\SolrirelContextMenuHandler.dll";
                     Assembly asm = Assembly.LoadFile(asm_path);
 
-                    RegistrationServices reg_k = new RegistrationServices();
-                    reg_k.UnregisterAssembly(asm);
+                    RegistrationServices reg_services = new RegistrationServices();
+                    reg_services.UnregisterAssembly(asm);
                 }
             }
             catch (Exception ex)

@@ -143,7 +143,7 @@ namespace LanleRo
             nCurrentFileProgressIndx = 0;
             foreach (object k in fPrnt.VidList.Keys)
             {
-                VideoInfo vd = (VideoInfo)fPrnt.VidList[Convert.ToString(k)];
+                VideoInfo vd = (VideoInfo)fPrnt.VidList[k];
 
 
                 if (vd.convertedSTATE)
@@ -175,7 +175,7 @@ namespace LanleRo
              nCurrentUploadProgressIndx = 0;
              foreach (object k in fPrnt.VidList.Keys)
              {                        
-                 VideoInfo vd = (VideoInfo)fPrnt.VidList[Convert.ToString(k)];
+                 VideoInfo vd = (VideoInfo)fPrnt.VidList[k];
                  if (vd.uploadedSTATE)
                  {
                      nCurrentUploadProgressIndx++;
@@ -273,8 +273,7 @@ namespace LanleRo
             nvc["hdnType"] = vd.type.ToString();
             nvc["HdnPrivacy"] = "0";
             Uri uri = new Uri(Util.UploadURL());
-            var req = WebRequest.Create(uri);
-            HttpWebRequest webReq = (HttpWebRequest)req;
+            HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(uri);
 
             this.UploadHelper.video = vd;           
             // Removing before adding keeps a reused helper from firing each handler more than
